@@ -63,7 +63,7 @@ namespace AppServer
                 Escribir(op + " " + g_usuario + " " + Texto(args));
                 respuesta = Message.CreateMessage(pedido.Version, accion + "Response", new Cuerpo(op, metodo, resultado, args));
             }
-            catch (TargetInvocationException e) when (e.InnerException is FaultException)
+            catch (TargetInvocationException e)
             {
                 Escribir(op + " " + g_usuario + " falla: " + e.InnerException.Message);
                 respuesta = Message.CreateMessage(pedido.Version, new FaultCode("Sender"), e.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");

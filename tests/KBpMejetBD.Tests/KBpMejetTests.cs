@@ -17,7 +17,7 @@ namespace KBpMejetBD.Tests
     {
         private static readonly StringWriter g_log = new StringWriter();
         private static readonly int g_puerto = ServidorApp.Iniciar(0, 0, g_log);
-        private static readonly int g_puertoInactivo = ServidorApp.Iniciar(0, 1, g_log);
+        private static readonly int g_puertoInactivo = ServidorApp.Iniciar(0, 2, g_log);
 
         private static KBpMejet Conectar(int puerto)
         {
@@ -172,11 +172,12 @@ namespace KBpMejetBD.Tests
         {
             object datos, owner = null, parametros = null;
             string error;
-            KBpMejet reconecta = Conectar(g_puertoInactivo), rechazado = Ingresar(g_puertoInactivo), execute = Ingresar(g_puertoInactivo);
+            KBpMejet rechazado = Ingresar(g_puertoInactivo);
+            Assert.Equal(1, rechazado.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
+            KBpMejet execute = Ingresar(g_puertoInactivo), reconecta = Conectar(g_puertoInactivo);
             reconecta.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error);
             object sesion = ((object[])datos)[1];
-            Assert.Equal(1, rechazado.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
-            Thread.Sleep(2500);
+            Thread.Sleep(3500);
 
             Assert.Equal(0, reconecta.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.NotEqual(sesion, ((object[])datos)[3]);
