@@ -57,11 +57,10 @@ namespace KBpMejetBD
                 return traer == null ? System.DBNull.Value : traer;
             }
 
-            catch (System.TimeoutException)
+            catch (System.TimeoutException TimeoutException)
             {
-                InicializaServer();
-                var traer = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return traer == null ? System.DBNull.Value : traer;
+                // The server may have applied the delta already: it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(TimeoutException.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -532,16 +531,11 @@ namespace KBpMejetBD
                 return resp;
 
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException TimeoutException)
             {
-                InicializaServer();
-                object[] _pDataIN = (object[])pDataIN;
-                object[] _pDataOut;
-                int resp = com.EjecutarSQL(_pDataIN, out _pDataOut, out pStError);
-                pDataOUT = _pDataOut;
-             
-                return resp;
-                
+                // The server may have run the statement already: it is not run again.
+                throw new System.Runtime.InteropServices.COMException(TimeoutException.GetType().FullName + "  " + Message);
+
             }
             catch (System.Exception e)
             {

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using AppServer;
 using KBpMejetBD;
 using Xunit;
@@ -40,6 +43,19 @@ namespace KBpMejetBD.Tests
             lock (g_log)
             {
                 return g_log.ToString();
+            }
+        }
+
+        /// <summary>
+        /// La llamada espera 1 s en el cliente; el servidor la ejecuta pero no responde mientras el
+        /// registro esta tomado. El cliente debe recibir la falla del tiempo agotado, sin repetirla.
+        /// </summary>
+        private static void SinRespuestaATiempo(KBpMejet cliente, Action llamada)
+        {
+            ((IContextChannel)typeof(KBpMejet).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            lock (g_log)
+            {
+                Assert.True(Task.Run(() => Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(llamada).Message)).Wait(10000));
             }
         }
 
@@ -184,6 +200,18 @@ namespace KBpMejetBD.Tests
             var e = Assert.Throws<COMException>(() => rechazado.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Equal("Usuario o clave incorrectos", e.Message);
             Assert.Throws<COMException>(() => execute.AS_Execute("EMPLEADOS", "DELETE", ref parametros, ref owner));
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLaLlamada()
+        {
+            KBpMejet cliente = Ingresar();
+            object datos, owner = null;
+            string error;
+            int errores;
+            SinRespuestaATiempo(cliente, () => cliente.AS_ApplyUpdates("TIEMPO", new object[] { "Ana" }, 0, out errores, ref owner));
+            Assert.Equal(1, cliente.AS_GetParams("TIEMPO", ref owner));
+            SinRespuestaATiempo(cliente, () => cliente.EjecutarSQL(new object[] { "DELETE FROM TIEMPO" }, out datos, out error));
         }
 
         [Fact]
