@@ -574,7 +574,11 @@ namespace KBpMejetBD
             g_valueB = valueB;
           
             // valueB is described as the app-server name. The wrapper receives both values
-            // unchanged.
+            // unchanged. The previous channel, if any, is released first.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KBpMejetBD.ServiceReference.IKBpMejetWCF>(valueA, valueB).Channel;
         }
 
