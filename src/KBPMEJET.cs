@@ -283,8 +283,8 @@ namespace KBpMejetBD
         #region "IKBpMejet"
 
         /// <summary>
-        /// On success this returns the service result; a value of 1 is treated as a login failure
-        /// by InicializaServer.
+        /// On success this returns the service result; a value of 1, or a communication failure,
+        /// is treated as a login failure by InicializaServer.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -554,8 +554,9 @@ namespace KBpMejetBD
         {
             Set_Appserver(g_valueA, g_valueB); //Inicializa asume valores.
             // A fresh channel starts a new session, so the login has to be replayed before the
-            // failed call is repeated.
-            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // failed call is repeated. A login lost to a communication failure leaves the integer 0
+            // in g_data_out and fails the same way.
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
