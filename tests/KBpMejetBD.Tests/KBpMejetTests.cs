@@ -59,7 +59,7 @@ namespace KBpMejetBD.Tests
             }
         }
 
-        #region "Jobs"
+        #region "Llamadas"
 
         [Fact]
         public void ProgramLogin_Aceptado()
