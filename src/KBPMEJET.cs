@@ -293,10 +293,9 @@ namespace KBpMejetBD
                 // Saved before the call so InicializaServer can replay this exact login after a
                 // reconnect. It is saved even if the cast or the call fails.
                 g_data_in = p_data_in;
-                object[] data_in = ((object[])p_data_in);
-                object[] myarray;
-                int resp = com.ProgramLogin(data_in, out myarray, out p_txtError);
-                p_data_out = myarray;
+                object[] data_out;
+                int resp = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
+                p_data_out = data_out;
                 return resp;
             }
             catch (System.ServiceModel.FaultException Fault)
@@ -422,10 +421,9 @@ namespace KBpMejetBD
         {
             try
             {
-                object[] _pArrProg = (object[])pArrPrograma;
                 object[] _pDataOut;
 
-                com.BuscarPathProgramaArreglo(_pArrProg, pStParams, pStTipUsua, pStCodUsua, out _pDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOut);
                 pDataOUT = _pDataOut;
             }
             catch (System.ServiceModel.FaultException Fault)
@@ -452,9 +450,7 @@ namespace KBpMejetBD
         {
             try
             {
-                object[] _pDataIN = (object[])pDataIN;
-                int resp = com.GenerarRMT(_pDataIN);
-                return resp;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Fault)
             {
@@ -481,8 +477,7 @@ namespace KBpMejetBD
         {
             try
             {
-                object[] _pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Fault)
             {
@@ -508,9 +503,8 @@ namespace KBpMejetBD
         {
             try
             {
-                object[] _pDataIN = (object[])pDataIN;
                 object[] _pDataOut;
-                int resp = com.EjecutarSQL(_pDataIN, out _pDataOut, out pStError);
+                int resp = com.EjecutarSQL((object[])pDataIN, out _pDataOut, out pStError);
                 pDataOUT = _pDataOut;
               
                 return resp;
@@ -523,9 +517,8 @@ namespace KBpMejetBD
             {
                 InicializaServer();
 
-                object[] _pDataIN = (object[])pDataIN;
                 object[] _pDataOut;
-                int resp = com.EjecutarSQL(_pDataIN, out _pDataOut, out pStError);
+                int resp = com.EjecutarSQL((object[])pDataIN, out _pDataOut, out pStError);
                 pDataOUT = _pDataOut;
                
                 return resp;
