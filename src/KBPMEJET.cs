@@ -85,7 +85,7 @@ namespace KBpMejetBD
             }
 
             object[] ArrParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 ArrParams = ((object[])Params);
             }
